@@ -4,7 +4,6 @@ using System.Linq;
 using MIROLIX.Core.Entities;
 using MIROLIX.Core.Web.WebSite.Areas.Core.Models;
 using MIROLIX.Core.Web.WebSite.Areas.Core.Authorize;
-using MIROLIX.Core.Web.Helpers.Validaciones;
 using System.Data;
 using MIROLIX.Core.Business;
 using System.Web.Mvc;

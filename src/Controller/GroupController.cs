@@ -7,6 +7,7 @@ using System.Web;
 using System.Web.Mvc;
 using MIROLIX.Core.Business;
 using MIROLIX.Core.Entities;
+using AspNetRoles = MIROLIX.Core.Business.AspNetRoles;
 using MIROLIX.Core.Web.WebSite.Areas.Core.Authorize;
 
 namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller

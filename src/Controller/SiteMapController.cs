@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Authentication;
 using System.Web.Mvc;
 using MIROLIX.Core.Web.WebSite.Areas.Core.Authorize;
-using MIROLIX.Core.Web.WebSite.Areas.Core.Helpers;
 using MIROLIX.Core.Web.WebSite.Areas.Core.Models;
 using MIROLIX.Flux;
 using MIROLIX.Core.Entities;

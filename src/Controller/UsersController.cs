@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MIROLIX.Core.Business;
 using MIROLIX.Core.Entities;
+using AspNetRoles = MIROLIX.Core.Business.AspNetRoles;
 using MIROLIX.Core.Web.WebSite.Areas.Core.Authorize;
 using MIROLIX.Core.Web.WebSite.Areas.Core.Models;
 using MIROLIX.Flux;
