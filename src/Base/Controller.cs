@@ -67,11 +67,15 @@ namespace MIROLIX.Core.Web.Base
 
         protected override void OnActionExecuting(ActionExecutingContext filterContext)
         {
+            // The view is found by the action's own name, whatever the case of the URL ("index"),
+            // since the views' file system is case-sensitive here.
+            string actionName = ((ReflectedActionDescriptor)filterContext.ActionDescriptor).MethodInfo.Name;
+            RouteData.Values["action"] = actionName;
             if (User != null && User.Identity.IsAuthenticated)
             {
                 Users bssUsers = new Users();
                 bssUsers.InsertUserLog(User.Identity.GetUserId(), Convert.ToString(RouteData.DataTokens["area"]),
-                    filterContext.ActionDescriptor.ControllerDescriptor.ControllerName, filterContext.ActionDescriptor.ActionName);
+                    filterContext.ActionDescriptor.ControllerDescriptor.ControllerName, actionName);
                 if (bssUsers.Result.HasError)
                     Log.WriteLog(Flux.EventType.Error, "Controller.OnActionExecuting()", bssUsers.Result.Exception);
             }

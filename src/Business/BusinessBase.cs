@@ -39,6 +39,29 @@ namespace MIROLIX.Core.Business
             return Run(() => Convert.ToString(dba.ExecuteScalar(sql, values)));
         }
 
+        /// <summary>
+        /// Runs the work in one transaction: commits when it succeeds, else rolls back and leaves
+        /// the error in Result.
+        /// </summary>
+        protected T RunInTransaction<T>(Func<T> work)
+        {
+            return Run(() =>
+            {
+                dba.BeginTransaction();
+                try
+                {
+                    T value = work();
+                    dba.Commit();
+                    return value;
+                }
+                catch
+                {
+                    dba.Rollback();
+                    throw;
+                }
+            });
+        }
+
         protected T Run<T>(Func<T> operation)
         {
             Result = new Result();

@@ -57,7 +57,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
         [HttpPost]
         [CustomAuthorizeUser(Roles = "core_province_create")]
-        public ActionResult Create(RegionModel model)
+        public ActionResult Create(ProvinceModel model)
         {
             try
             {

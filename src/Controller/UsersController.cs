@@ -127,7 +127,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 string ReCaptcha = Request["g-recaptcha-response"];
                 string secretKey = "YOUR_RECAPTCHA_SECRET_KEY";
                 var client = new WebClient();
-                var json = client.DownloadString(string.Format("https://www.google.com/recaptcha/api/siteverify?secret={0}&response={1}", secretKey, ReCaptcha));
+                var json = client.DownloadString(string.Format(System.Configuration.ConfigurationManager.AppSettings["RecaptchaVerifyUrl"], secretKey, ReCaptcha));
                 var obj = JObject.Parse(json);
                 var status = (bool)obj.SelectToken("success");
                 ViewBag.Message = status ? "Google reCaptcha validation success" : "Google reCaptcha validation failed";
@@ -299,7 +299,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 string ReCaptcha = Request["g-recaptcha-response"];
                 string secretKey = "YOUR_RECAPTCHA_SECRET_KEY";
                 var client = new WebClient();
-                var json = client.DownloadString(string.Format("https://www.google.com/recaptcha/api/siteverify?secret={0}&response={1}", secretKey, ReCaptcha));
+                var json = client.DownloadString(string.Format(System.Configuration.ConfigurationManager.AppSettings["RecaptchaVerifyUrl"], secretKey, ReCaptcha));
                 var obj = JObject.Parse(json);
                 var status = (bool)obj.SelectToken("success");
                 ViewBag.Message = status ? "Google reCaptcha validation success" : "Google reCaptcha validation failed";

@@ -86,12 +86,13 @@ namespace Microsoft.AspNet.Identity
     public static class IdentityExtensions
     {
         /// <summary>
-        /// The signed-in user's id, kept in the Forms authentication ticket at sign-in.
+        /// The signed-in user's id, kept in the Forms authentication ticket at sign-in. (Mono's
+        /// FormsIdentity is no ClaimsIdentity: IsAuthenticated is read through IIdentity.)
         /// </summary>
         public static string GetUserId(this IIdentity identity)
         {
             FormsIdentity formsIdentity = identity as FormsIdentity;
-            return formsIdentity != null && formsIdentity.IsAuthenticated ? formsIdentity.Ticket.UserData : null;
+            return formsIdentity != null && identity.IsAuthenticated ? formsIdentity.Ticket.UserData : null;
         }
     }
 }

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+
+namespace Core.Tests
+{
+    /// <summary>
+    /// A browser session on the running site (CORE_BASE_URL, by default http://127.0.0.1:5080):
+    /// cookies kept, redirects followed, forms posted with the anti-forgery token of their page.
+    /// </summary>
+    public class Site
+    {
+        public const string AdminUser = "admin@mirolix.cl";
+        public const string AdminPassword = "Admin.2026";
+        public const string AdminCompany = "1";
+
+        private readonly HttpClient client;
+
+        public Site()
+        {
+            var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true };
+            string baseUrl = Environment.GetEnvironmentVariable("CORE_BASE_URL") ?? "http://127.0.0.1:5080";
+            client = new HttpClient(handler) { BaseAddress = new Uri(baseUrl), Timeout = TimeSpan.FromMinutes(2) };
+        }
+
+        /// <summary>
+        /// A session of the administrator with the seeded company picked.
+        /// </summary>
+        public static async Task<Site> Administrator()
+        {
+            var site = new Site();
+            await site.SignIn(AdminUser, AdminPassword);
+            await site.Get("/Core/Users/ChangeCompany?IdCompany=" + AdminCompany);
+            return site;
+        }
+
+        public Task<HttpResponseMessage> SignIn(string user, string password)
+        {
+            return PostForm("/Account/Login", "/Account/Login", new Dictionary<string, string> { ["UserName"] = user, ["Password"] = password });
+        }
+
+        public async Task<string> Get(string url)
+        {
+            HttpResponseMessage response = await client.GetAsync(url);
+            string text = await Text(response);
+            Assert.True(response.IsSuccessStatusCode, $"GET {url}: {(int)response.StatusCode} {text}");
+            return text;
+        }
+
+        public Task<HttpResponseMessage> GetResponse(string url)
+        {
+            return client.GetAsync(url);
+        }
+
+        /// <summary>
+        /// Posts the fields to action with the anti-forgery token read from the form at page.
+        /// </summary>
+        public async Task<HttpResponseMessage> PostForm(string page, string action, IEnumerable<KeyValuePair<string, string>> fields)
+        {
+            var body = new List<KeyValuePair<string, string>>(fields);
+            body.Add(new KeyValuePair<string, string>("__RequestVerificationToken", Token(await Get(page))));
+            return await client.PostAsync(action, new FormUrlEncodedContent(body));
+        }
+
+        public async Task<string> PostFormText(string page, string action, IEnumerable<KeyValuePair<string, string>> fields)
+        {
+            return await Text(await PostForm(page, action, fields));
+        }
+
+        /// <summary>
+        /// The answer's text with its HTML entities decoded (Razor encodes "ñ" as "&#241;").
+        /// </summary>
+        public static async Task<string> Text(HttpResponseMessage response)
+        {
+            return WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync());
+        }
+
+        public static string Token(string html)
+        {
+            Match match = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
+            Assert.True(match.Success, "no anti-forgery token in the page");
+            return match.Groups[1].Value;
+        }
+
+        /// <summary>
+        /// The id that a list page links to for the row that shows text (first Id= after it).
+        /// </summary>
+        public static string IdAfter(string html, string text, string parameter = "Id")
+        {
+            int at = html.IndexOf(text, StringComparison.Ordinal);
+            Assert.True(at >= 0, $"'{text}' not in the page");
+            Match match = new Regex(parameter + "=([^\"&']+)").Match(html, at);
+            Assert.True(match.Success, $"no {parameter}= after '{text}'");
+            return WebUtility.UrlDecode(match.Groups[1].Value);
+        }
+
+        public static string Unique(string prefix)
+        {
+            return prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        }
+    }
+}

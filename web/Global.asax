@@ -1,0 +1,1 @@
+<%@ Application Inherits="MIROLIX.Core.Web.WebSite.MvcApplication" Language="C#" %>
