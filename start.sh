@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the site on http://127.0.0.1:5080 (PostgreSQL, the database from db/ when missing, the
 # build, fastcgi-mono-server4 behind nginx), in the background. "./start.sh stop" stops it.
+# With RESET_DB=1 the database is dropped first and loaded anew from db/.
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$(pwd)
@@ -28,6 +29,9 @@ mkdir -p "$RUN"
 PG_VERSION=$(ls /usr/lib/postgresql | sort -n | tail -1)
 pg_ctlcluster "$PG_VERSION" main start 2>/dev/null || true
 for i in $(seq 30); do su postgres -c "psql -qAt -c 'SELECT 1'" >/dev/null 2>&1 && break; sleep 1; done
+if [ "${RESET_DB:-}" = "1" ]; then
+    su postgres -c "dropdb --if-exists mirolix_core"
+fi
 if [ "$(su postgres -c "psql -qAt -c \"SELECT 1 FROM pg_database WHERE datname = 'mirolix_core'\"")" != "1" ]; then
     su postgres -c "psql -q -v ON_ERROR_STOP=1" <<'SQL'
 DO $$ BEGIN
