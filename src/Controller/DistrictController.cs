@@ -243,6 +243,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     entity.IdDistrict = model.IdDistrict;
                     entity.IdProvince = model.IdProvince;
                     entity.IdRegion = model.IdRegion;
+                    entity.IdCountry = model.IdCountry;
                     entity.Code = model.Code;
                     entity.Description = model.Description;
                     
@@ -260,6 +261,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                             Text = d.Description,
                             Value = d.IdRegion
                         });
+                        ViewBag.CountryList = LoadCountry().Select(d => new SelectListItem { Text = d.Description, Value = d.IdCountry });
                         Log.WriteLog(Flux.EventType.Data, "District.Update()", bssDistrict.Result.Exception);
                         TempData["ResultErrorMessage"] = string.Format("Un error se produjo al guardar {0}", textMessage);
                         return View(model);

@@ -77,6 +77,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                                                  Text = d.Description,
                                                  Value = d.IdRegion
                                              };
+                        ViewBag.CountryList = from d in LoadCountry() select new SelectListItem() { Text = d.Description, Value = d.IdCountry };
                         Log.WriteLog(Flux.EventType.Error, "Province.Insert()", bssProvince.Result.Exception);
                         TempData["ResultErrorMessage"] = String.Format("Un error se produjo al guardar {0}", textMessage);
                         return View(model);
@@ -203,6 +204,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                                                  Text = d.Description,
                                                  Value = d.IdRegion
                                              };
+                        ViewBag.CountryList = from d in LoadCountry() select new SelectListItem() { Text = d.Description, Value = d.IdCountry };
                         Log.WriteLog(Flux.EventType.Error, "Province.Edit()", bssProvince.Result.Exception);
                         TempData["ResultErrorMessage"] = String.Format("Un error se produjo al guardar {0}", textMessage);
                         return View(model);
