@@ -196,16 +196,16 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
             try
             {
-                // The lists are filled before the record is read, so they are in place even if the
-                // read throws.
-                ViewBag.CountryList = LoadCountry().Select(d => new SelectListItem { Text = d.Description, Value = d.IdCountry });
-                ViewBag.RegionList = LoadRegion("").Select(d => new SelectListItem { Text = d.Description, Value = d.IdRegion });
-                ViewBag.ProvinceList = LoadProvince("").Select(d => new SelectListItem { Text = d.Description, Value = d.IdProvince });
-                ViewBag.DistrictList = LoadDistrict("").Select(d => new SelectListItem { Text = d.Description, Value = d.IdDistrict });
-
                 // SelectOne's Result is not checked here. Any failure surfaces only as an
                 // exception when the fields are copied.
                 entity = bssCompany.SelectOne(Id);
+                // The lists are filled before the fields are copied, so they are in place even if
+                // the copy throws; region, province and district are those of the stored record.
+                ViewBag.CountryList = LoadCountry().Select(d => new SelectListItem { Text = d.Description, Value = d.IdCountry });
+                ViewBag.RegionList = LoadRegion(entity?.IdCountry).Select(d => new SelectListItem { Text = d.Description, Value = d.IdRegion });
+                ViewBag.ProvinceList = LoadProvince(entity?.IdRegion).Select(d => new SelectListItem { Text = d.Description, Value = d.IdProvince });
+                ViewBag.DistrictList = LoadDistrict(entity?.IdProvince).Select(d => new SelectListItem { Text = d.Description, Value = d.IdDistrict });
+
                 if (ViewBag.ErrorMessage == null)
                 {
                     model = new CompanyModel();
