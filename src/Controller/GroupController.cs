@@ -28,7 +28,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
             ViewBag.Groups = Data;
 
-            return View();
+            return View("Index");
         }
 
         [CustomAuthorizeUser(Roles = "core_group_create")]
