@@ -328,6 +328,12 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     Text = d.Name,
                     Value = d.IdPrefix
                 });
+                // The new password is optional here: the model's Required applies to the account's creation.
+                if (string.IsNullOrEmpty(model.Password) && string.IsNullOrEmpty(model.RepeatPassword))
+                {
+                    ModelState.Remove("Password");
+                    ModelState.Remove("RepeatPassword");
+                }
                 if (ModelState.IsValid && status)
                 {
                     entity = bssUsers.SelectOne(model.IdUser);
@@ -934,6 +940,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             var upload = fileUpload;
             if (upload == null || upload.fileName == null || !string.Equals(upload.user, User.Identity.GetUserId()))
                 return null;
+            // Taken once: the next account saved gets no image unless one is uploaded again.
+            fileUpload = new FileUpload();
             return upload.fileContent;
         }
 
