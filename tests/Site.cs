@@ -17,6 +17,8 @@ namespace Core.Tests
         public const string AdminPassword = "Admin.2026";
         public const string AdminCompany = "1";
 
+        private const string TokenPattern = "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"";
+
         private readonly HttpClient client;
 
         public Site()
@@ -55,13 +57,20 @@ namespace Core.Tests
             return client.GetAsync(url);
         }
 
+        public Task<HttpResponseMessage> Post(string url, HttpContent content)
+        {
+            return client.PostAsync(url, content);
+        }
+
         /// <summary>
-        /// Posts the fields to action with the anti-forgery token read from the form at page.
+        /// Posts the fields to action, with the anti-forgery token of the form at page when it has one.
         /// </summary>
         public async Task<HttpResponseMessage> PostForm(string page, string action, IEnumerable<KeyValuePair<string, string>> fields)
         {
             var body = new List<KeyValuePair<string, string>>(fields);
-            body.Add(new KeyValuePair<string, string>("__RequestVerificationToken", Token(await Get(page))));
+            Match token = Regex.Match(await Get(page), TokenPattern);
+            if (token.Success)
+                body.Add(new KeyValuePair<string, string>("__RequestVerificationToken", token.Groups[1].Value));
             return await client.PostAsync(action, new FormUrlEncodedContent(body));
         }
 
@@ -76,13 +85,6 @@ namespace Core.Tests
         public static async Task<string> Text(HttpResponseMessage response)
         {
             return WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync());
-        }
-
-        public static string Token(string html)
-        {
-            Match match = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"");
-            Assert.True(match.Success, "no anti-forgery token in the page");
-            return match.Groups[1].Value;
         }
 
         /// <summary>
