@@ -7,7 +7,7 @@ namespace Core.Tests
 {
     public class CompanyTests
     {
-        private static string NewRut()
+        internal static string NewRut()
         {
             return Random.Shared.Next(10000000, 99999999) + "-" + Random.Shared.Next(0, 9);
         }
@@ -25,7 +25,7 @@ namespace Core.Tests
         /// Creates a company through its form and answers the id that the list links for its row
         /// (the success message above the list also names it).
         /// </summary>
-        private static async Task<string> CreateCompany(Site site, string name, string rut)
+        internal static async Task<string> CreateCompany(Site site, string name, string rut)
         {
             string html = await site.PostFormText("/Core/Company/Create", "/Core/Company/Create", CompanyFields(name, rut));
             Assert.Contains($"la empresa {name} se agregó con éxito", html);
@@ -114,7 +114,7 @@ namespace Core.Tests
         /// Posts the Associate form as the browser does: every user's id and check box, the given
         /// user ticked (none when null).
         /// </summary>
-        private static async Task<string> Associate(Site site, string id, string tickedUser)
+        internal static async Task<string> Associate(Site site, string id, string tickedUser)
         {
             string page = "/Core/Company/Associate?Id=" + id;
             var fields = new List<KeyValuePair<string, string>> { new("IdCompany", id) };

@@ -37,6 +37,18 @@ namespace Core.Tests
         }
 
         [Fact]
+        public async Task CompanyWithoutTheRoleShowsWarningOnSignIn()
+        {
+            var site = await Site.Administrator();
+            string id = await CompanyTests.CreateCompany(site, Site.Unique("Empresa Sin Permisos"), CompanyTests.NewRut());
+            await CompanyTests.Associate(site, id, "1");
+            await site.Get("/Core/Users/ChangeCompany?IdCompany=" + id);
+            string html = await site.Get("/Core/Country/ChangeStatus?Id=1&valor=true");
+            Assert.Contains("Usuario no tiene permisos para la empresa seleccionada", html);
+            Assert.Contains("action=\"/Account/Login\"", html);
+        }
+
+        [Fact]
         public async Task SignOutEndsTheSession()
         {
             var site = await Site.Administrator();
