@@ -115,6 +115,10 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                         this.Log.WriteLog(MIROLIX.Flux.EventType.Error, processName, bssCompany.Result.Exception);
 
                         this.SetResultErrorMessage(String.Format("Un error se produjo al guardar {0}", textMessage));
+                        ViewBag.CountryList = LoadCountry().Select(d => new SelectListItem { Text = d.Description, Value = d.IdCountry });
+                        ViewBag.RegionList = LoadRegion(model.IdCountry).Select(d => new SelectListItem { Text = d.Description, Value = d.IdRegion });
+                        ViewBag.ProvinceList = LoadProvince(model.IdRegion).Select(d => new SelectListItem { Text = d.Description, Value = d.IdProvince });
+                        ViewBag.DistrictList = LoadDistrict(model.IdProvince).Select(d => new SelectListItem { Text = d.Description, Value = d.IdDistrict });
                         return View(model);
                     }
                     else
@@ -163,6 +167,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 model.PhoneContact = entity.PhoneContact;
                 model.Rut = entity.Rut;
                 model.Sucursal = entity.Sucursal;
+                model.Acteco = entity.Acteco;
 
                 // Details returns a partial view, not a full page.
                 return PartialView(model);
@@ -271,6 +276,10 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                             this.Log.WriteLog(MIROLIX.Flux.EventType.Error, processName, bssCompany.Result.Exception);
 
                             this.SetResultErrorMessage(String.Format("Un error se produjo al guardar {0}", textMessage));
+                            ViewBag.CountryList = LoadCountry().Select(d => new SelectListItem { Text = d.Description, Value = d.IdCountry });
+                            ViewBag.RegionList = LoadRegion(model.IdCountry).Select(d => new SelectListItem { Text = d.Description, Value = d.IdRegion });
+                            ViewBag.ProvinceList = LoadProvince(model.IdRegion).Select(d => new SelectListItem { Text = d.Description, Value = d.IdProvince });
+                            ViewBag.DistrictList = LoadDistrict(model.IdProvince).Select(d => new SelectListItem { Text = d.Description, Value = d.IdDistrict });
                             return View(model);
                         }
                         else

@@ -189,10 +189,10 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 if (bssDistrict.Result.HasError)
                 {
                     Log.WriteLog(Flux.EventType.Data, "District.Insert()", bssDistrict.Result.Exception);
-                    TempData["ResultErrorMessage"] = string.Format("Un error se produjo al guardar {0}", textMessage);
+                    TempData["ResultErrorMessage"] = string.Format("Un error se produjo al cargar {0}", textMessage);
                 }
 
-                if (ViewBag.ErrorMessage == null)
+                if (!bssDistrict.Result.HasError)
                 {
                     model.IdCountry = entity.IdCountry;
                     model.IdDistrict = entity.IdDistrict;
@@ -226,7 +226,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 TempData["ResultErrorMessage"] = string.Format("Un error se produjo al cargar {0}", textMessage);
             }
 
-            return View();
+            return RedirectToAction("Index");
         }
 
         [HttpPost]

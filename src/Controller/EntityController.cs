@@ -431,17 +431,17 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                             Text = d.Description,
                             Value = d.IdCountry
                         });
-                        ViewBag.RegionList = LoadRegion("").Select(d => new SelectListItem
+                        ViewBag.RegionList = LoadRegion(model.IdCountry).Select(d => new SelectListItem
                         {
                             Text = d.Description,
                             Value = d.IdRegion
                         });
-                        ViewBag.ProvinceList = LoadProvince("").Select(d => new SelectListItem
+                        ViewBag.ProvinceList = LoadProvince(model.IdRegion).Select(d => new SelectListItem
                         {
                             Text = d.Description,
                             Value = d.IdProvince
                         });
-                        ViewBag.DistrictList = LoadDistrict("").Select(d => new SelectListItem
+                        ViewBag.DistrictList = LoadDistrict(model.IdProvince).Select(d => new SelectListItem
                         {
                             Text = d.Description,
                             Value = d.IdDistrict

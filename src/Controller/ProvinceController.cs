@@ -116,6 +116,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 {
                     Log.WriteLog(Flux.EventType.Error, "Province.Insert()", bssProvince.Result.Exception);
                     TempData["ResultErrorMessage"] = String.Format("Un error se produjo al cargar {0}", textMessage);
+                    return PartialView();
                 }
                 model.IdCountry = entity.IdCountry;
                 model.IdProvince = entity.IdProvince;
@@ -151,7 +152,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     Log.WriteLog(Flux.EventType.Error, "Province.Insert()", bssProvince.Result.Exception);
                     TempData["ResultErrorMessage"] = String.Format("Un error se produjo al cargar {0}", textMessage);
                 }
-                if (ViewBag.ErrorMessage == null)
+                if (!bssProvince.Result.HasError)
                 {
                     ViewBag.RegionList = from d in LoadRegion()
                                          select new SelectListItem()
@@ -178,7 +179,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 Log.WriteLog(Flux.EventType.Error, "Province.Edit()", ex);
                 TempData["ResultErrorMessage"] = String.Format("Un error se produjo al cargar {0}", textMessage);
             }
-            return View();
+            return RedirectToAction("Index");
         }
         [HttpPost]
         [ValidateAntiForgeryToken]

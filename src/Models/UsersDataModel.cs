@@ -29,18 +29,17 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Models
 
 
         /// <summary>
-        /// The '-/' inside the class forms a range, so some punctuation is accepted and "/s" adds
-        /// only '/' and 's', not whitespace; a plain space is allowed by its own literal.
+        /// Letters, whitespace, dot, ampersand, apostrophe and hyphen (last in the class, so no range).
         /// </summary>
         [Display(Name = "Nombres")]
-        [RegularExpression(@"^([ña-zÑA-ZáéíóúÁÉÍÓÚ .&'-/s]+)$", ErrorMessage = "Nombre Inválido")]
+        [RegularExpression(@"^([ña-zÑA-ZáéíóúÁÉÍÓÚ .&'\s-]+)$", ErrorMessage = "Nombre Inválido")]
         [Required]
         [StringLength(50, MinimumLength = 1, ErrorMessage = "El campo Nombre tiene un tamaño no válido (1 a 50 Caracteres).")]
         public string Name { get; set; }
 
 
         [Display(Name = "Primer Apellido")]
-        [RegularExpression(@"^([ña-zÑA-ZáéíóúÁÉÍÓÚ .&'-/s]+)$", ErrorMessage = "Primer Apellido Inválido")]
+        [RegularExpression(@"^([ña-zÑA-ZáéíóúÁÉÍÓÚ .&'\s-]+)$", ErrorMessage = "Primer Apellido Inválido")]
         [Required]
         [StringLength(50, MinimumLength = 1, ErrorMessage = "El campo Primer Apellido tiene un tamaño no válido (1 a 50 Caracteres).")]
         public string MidleName { get; set; }
@@ -51,7 +50,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Models
         /// 1..50 bounds apply only when a value is given.
         /// </summary>
         [Display(Name = "Segundo Apellido")]
-        [RegularExpression(@"^([ña-zÑA-ZáéíóúÁÉÍÓÚ .&'-/s]+)$", ErrorMessage = "Segundo Apellido Inválido")]
+        [RegularExpression(@"^([ña-zÑA-ZáéíóúÁÉÍÓÚ .&'\s-]+)$", ErrorMessage = "Segundo Apellido Inválido")]
         [StringLength(50, MinimumLength = 1, ErrorMessage = "El campo Segundo Apellido tiene un tamaño no válido (1 a 50 Caracteres).")]
         public string LastName { get; set; }
 
