@@ -76,8 +76,8 @@ namespace Core.Tests
             string page = "/Core/Users/EditAccount?Id=" + id;
 
             // Image chosen then dropped (Users/Delete), password left blank: both kept.
-            await Upload(site, Image);
-            await site.Get("/Core/Users/Delete");
+            await Upload(site, Image, id);
+            await site.Get("/Core/Users/Delete?IdUser=" + id);
             var fields = Account(mail, "", "", name: "Renata");
             fields.Add(new("IdUser", id));
             string html = await site.PostFormText(page, "/Core/Users/EditAccount", fields);
@@ -85,12 +85,33 @@ namespace Core.Tests
             Assert.Contains("<td>Renata</td>", Row(await site.Get("/Core/Users/Index"), mail));
             Assert.Contains("Cerrar sesión", await Site.Text(await new Site().SignIn(mail, "Clave.123")));
 
-            await Upload(site, Image);
+            await Upload(site, Image, id);
             fields = Account(mail, "Nueva.456", "Nueva.456");
             fields.Add(new("IdUser", id));
             html = await site.PostFormText(page, "/Core/Users/EditAccount", fields);
             Assert.Contains("data:image/png;base64," + Convert.ToBase64String(Image), html);
             Assert.Contains("Cerrar sesión", await Site.Text(await new Site().SignIn(mail, "Nueva.456")));
+        }
+
+        [Fact]
+        public async Task UploadedImageGoesOnlyToTheAccountOfItsForm()
+        {
+            var site = await Site.Administrator();
+            string first = await Create(site, Mail(), "Clave.123");
+            string mail = Mail();
+            string second = await Create(site, mail, "Clave.123");
+
+            // Chosen on the first account's form and not saved: the second account saved keeps no image.
+            await Upload(site, Image, first);
+            var fields = Account(mail, "", "");
+            fields.Add(new("IdUser", second));
+            Assert.Contains(Blank, await site.PostFormText("/Core/Users/EditAccount?Id=" + second, "/Core/Users/EditAccount", fields));
+
+            // Chosen for a new account in one session: an account created in another session does not take it.
+            await Upload(site, Image);
+            string other = Mail();
+            string html = await (await Site.Administrator()).PostFormText("/Core/Users/CreateAccount", "/Core/Users/CreateAccount", Account(other, "Clave.123", "Clave.123"));
+            Assert.Contains(Blank, await site.Get("/Core/Users/EditAccount?Id=" + Site.IdAfter(html, other)));
         }
 
         [Fact]
@@ -199,13 +220,14 @@ namespace Core.Tests
         }
 
         /// <summary>
-        /// Posts the image to Users/Upload as the page's script does (multipart, in the session of site).
+        /// Posts the image to Users/Upload as the page's script does (multipart, in the session of site,
+        /// with the id of the account edited; none for a new one).
         /// </summary>
-        private static async Task Upload(Site site, byte[] image)
+        private static async Task Upload(Site site, byte[] image, string account = "")
         {
             var file = new ByteArrayContent(image);
             file.Headers.ContentType = new MediaTypeHeaderValue("image/png");
-            var form = new MultipartFormDataContent { { file, "file", "perfil.png" } };
+            var form = new MultipartFormDataContent { { new StringContent(account), "IdUser" }, { file, "file", "perfil.png" } };
             Assert.True((await site.Post("/Core/Users/Upload", form)).IsSuccessStatusCode);
         }
 

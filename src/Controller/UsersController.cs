@@ -908,9 +908,14 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         #region
 
         /// <summary>
-        /// File
+        /// File: the image uploaded in this session for the account of the form that sends IdUser
+        /// (none for a new account), until that account is saved.
         /// </summary>
-        public static FileUpload fileUpload = new FileUpload();
+        public FileUpload fileUpload
+        {
+            get { return Session["fileUpload" + Request["IdUser"]] as FileUpload; }
+            set { Session["fileUpload" + Request["IdUser"]] = value; }
+        }
 
         /// <summary>
         /// Upload
