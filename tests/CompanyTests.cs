@@ -183,11 +183,17 @@ namespace Core.Tests
         }
 
         [Fact]
-        public async Task EntityExportIsAnXlsx()
+        public async Task EntityExportIsAnXlsxOfTheEntities()
         {
             var site = await Site.Administrator();
+            string name = Site.Unique("Entidad Prueba");
+            await CreateEntity(site, name);
             byte[] bytes = await (await site.GetResponse("/Core/Entity/ExportToExcel")).Content.ReadAsByteArrayAsync();
-            Assert.Equal("PK", System.Text.Encoding.ASCII.GetString(bytes, 0, 2));
+            using var zip = new System.IO.Compression.ZipArchive(new System.IO.MemoryStream(bytes));
+            using var reader = new System.IO.StreamReader(zip.GetEntry("xl/sharedStrings.xml").Open());
+            string cells = reader.ReadToEnd();
+            Assert.Contains(name, cells);
+            Assert.DoesNotContain("Mirolix SpA", cells);
         }
 
         [Fact]

@@ -43,9 +43,12 @@ namespace Core.Tests
             string id = await CompanyTests.CreateCompany(site, Site.Unique("Empresa Sin Permisos"), CompanyTests.NewRut());
             await CompanyTests.Associate(site, id, "1");
             await site.Get("/Core/Users/ChangeCompany?IdCompany=" + id);
-            string html = await site.Get("/Core/Country/ChangeStatus?Id=1&valor=true");
+            string html = await site.Get("/Core/Country/Index");
             Assert.Contains("Usuario no tiene permisos para la empresa seleccionada", html);
             Assert.Contains("action=\"/Account/Login\"", html);
+            // The Excel exports ask for the role of their list as well.
+            foreach (string controller in new[] { "Company", "Group", "Permission", "Country", "Region", "Province", "District", "SiteMap", "Users" })
+                Assert.Contains("Usuario no tiene permisos para la empresa seleccionada", await site.Get($"/Core/{controller}/ExportToExcel"));
         }
 
         [Fact]

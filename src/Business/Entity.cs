@@ -35,6 +35,17 @@ namespace MIROLIX.Core.Business
                 "FROM coreentity e LEFT JOIN coreentitytype t ON t.IdEntityType = e.IdEntityType ORDER BY e.BusinessName");
         }
 
+        public DataTable SelectAllFormatExcel()
+        {
+            DataTable dt = Query("SELECT t.Name AS \"Tipo\", e.RutBranchOffice AS \"RUT\", e.BusinessName AS \"Razón social\", e.Alias AS \"Alias\", " +
+                "e.BranchOfficeName AS \"Sucursal\", e.Personality AS \"Personalidad\", e.Nacionality AS \"Nacionalidad\", " +
+                "e.EffectiveDateStart AS \"Inicio\", e.EffectiveDateEnd AS \"Término\" " +
+                "FROM coreentity e LEFT JOIN coreentitytype t ON t.IdEntityType = e.IdEntityType ORDER BY e.BusinessName");
+            if (dt != null)
+                dt.TableName = "Entidades";
+            return dt;
+        }
+
         public CoreEntity SelectOne(string id)
         {
             return ToEntity(Query("SELECT " + Columns + " FROM coreentity WHERE IdEntity = @p0", id));

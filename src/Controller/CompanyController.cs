@@ -570,6 +570,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return entity;
         }
 
+        [CustomAuthorizeUser(Roles = "core_company_index")]
         public FileContentResult ExportToExcel()
         {
             Company listBss = new Company();
@@ -593,7 +594,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
                         // An inline disposition asks the browser to open the file rather than save
                         // it.
-                        Response.AppendHeader("Content-Disposition", "inline; filename=" + fileName);
+                        Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
                         return File(stream.ToArray(), fileType);
                     }
                     else

@@ -214,6 +214,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         #endregion Operaciones REST
 
         #region Exportacion Excel
+        [CustomAuthorizeUser(Roles = "core_country_index")]
         public FileContentResult ExportToExcel()
         {
             Business.Country bssCountry = new Business.Country();
@@ -232,7 +233,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     string excelName = $"{textMessage} {Guid.NewGuid() }.xlsx";
 
-                    Response.AppendHeader("Content-Disposition", "inline; filename=" + excelName);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + excelName + "\"");
 
                     return File(stream.ToArray(), contentType);
                 }

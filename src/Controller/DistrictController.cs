@@ -429,6 +429,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return userData;
         }
 
+        [CustomAuthorizeUser(Roles = "core_district_index")]
         public FileContentResult ExportToExcel()
         {
             MIROLIX.Core.Business.District district = new MIROLIX.Core.Business.District();
@@ -442,7 +443,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     MemoryStream ms = CreateExcelFromDs(ds);
                     string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     string fileName = textMessage + " " + Guid.NewGuid() + ".xlsx";
-                    Response.AppendHeader("Content-Disposition", "inline; filename=" + fileName);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
                     return File(ms.ToArray(), contentType);
                 }
                 else if (district.Result.HasError)

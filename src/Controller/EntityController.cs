@@ -482,24 +482,24 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
         public FileContentResult ExportToExcel()
         {
-            Company businessCompany = new Company();
+            Entity businessEntity = new Entity();
             var ds = new DataSet();
             try
             {
-                ds.Tables.Add(businessCompany.SelectAllFormatExcel());
+                ds.Tables.Add(businessEntity.SelectAllFormatExcel());
                 if (ds != null && ds.Tables.Count > 0)
                 {
                     MemoryStream ms = CreateExcelFromDs(ds);
                     string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     String fileName = textMessage + " " + Guid.NewGuid().ToString() + ".xlsx";
-                    Response.AppendHeader("Content-Disposition", "inline; filename=" + fileName);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
                     return File(ms.ToArray(), contentType);
                 }
                 else
                 {
-                    if (businessCompany.Result.HasError)
+                    if (businessEntity.Result.HasError)
                     {
-                        this.Log.WriteLog(EventType.Error, "Export Excel " + textMessage, businessCompany.Result.Exception);
+                        this.Log.WriteLog(EventType.Error, "Export Excel " + textMessage, businessEntity.Result.Exception);
                         ViewBag.ErrorMessage = "Un error se produjo en al rescatar los datos";
                     }
                 }

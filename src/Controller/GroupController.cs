@@ -155,6 +155,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return SerialiceResult(business.Result.Exception, "", "");
         }
 
+        [CustomAuthorizeUser(Roles = "core_group_index")]
         public FileContentResult ExportToExcel()
         {
             var business = new Group();
@@ -171,7 +172,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     
                     var nameFile = textMessage + " " + Guid.NewGuid() + ".xlsx";
                     
-                    Response.AppendHeader("Content-Disposition", "inline; filename=" + nameFile);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + nameFile + "\"");
                     
                     return File(ms.ToArray(), contenType);
                 }

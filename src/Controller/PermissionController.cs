@@ -61,6 +61,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 return SerialiceResult(myClass.Result.Exception, "", "");
         }
 
+        [CustomAuthorizeUser(Roles = "core_permission_index")]
         public FileContentResult ExportToExcel()
         {
             AspNetRoles myClass = new AspNetRoles();
@@ -74,7 +75,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     string fileNameOut = this.textMessage + " " + Guid.NewGuid() + ".xlsx";
 
-                    Response.AppendHeader("Content-Disposition", "inline; filename=" + fileNameOut);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileNameOut + "\"");
                     return File(stream.ToArray(), contentType);
                 }
                 if (myClass.Result.HasError)

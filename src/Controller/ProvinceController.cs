@@ -325,6 +325,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
             return html;
         }
+        [CustomAuthorizeUser(Roles = "core_province_index")]
         public FileContentResult ExportToExcel()
         {
             Business.Province bssProvince = new Business.Province();
@@ -337,7 +338,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     MemoryStream mStream = base.CreateExcelFromDs(dsDatos);
                     string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     string fileName = textMessage + " " + Guid.NewGuid().ToString() + ".xlsx";
-                    base.Response.AppendHeader("Content-Disposition", "inline; filename=" + fileName);
+                    base.Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
                     return base.File(mStream.ToArray(), contentType);
                 }
                 else if (bssProvince.Result.HasError)

@@ -294,6 +294,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         /// ExportToExcel
         /// </summary>
         /// <returns>FileContentResult</returns>
+        [CustomAuthorizeUser(Roles = "core_region_index")]
         public FileContentResult ExportToExcel()
         {
             Region bssRegion = new Region();
@@ -306,7 +307,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     MemoryStream ms = CreateExcelFromDs(ds);
                     string fileType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     string fileName = "" + textMessage + " " + Guid.NewGuid().ToString() + ".xlsx";
-                    Response.AppendHeader("Content-Disposition", "inline; filename=" + fileName);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
                     return File(ms.ToArray(), fileType);
                 }
                 if (bssRegion.Result.HasError)

@@ -353,6 +353,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
         }
 
+        [CustomAuthorizeUser(Roles = "core_sitemap_index")]
         public FileContentResult ExportToExcel()
         {
             SiteMap siteMap = new SiteMap();
@@ -377,7 +378,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
                     // An inline disposition lets the browser open the file directly rather than
                     // forcing a save dialog. The file name is not quoted and contains a space.
-                    Response.AppendHeader("Content-Disposition", "inline; filename=" + resultFileName);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + resultFileName + "\"");
                     return File(resultMemory.ToArray(), resultContentType);
                 }
                 else

@@ -208,6 +208,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return bssUserType.Result.ToString();
         }
 
+        [Authorize(Roles = "core_usertype_index")]
         public FileContentResult ExportToExcel()
         {
             UserType userTypeBusiness = new UserType();
@@ -223,7 +224,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     string fileName = textMessage + " " + Guid.NewGuid().ToString() + ".xlsx";
 
-                    Response.AppendHeader("Content-Disposition", "inline; filename=" + fileName);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
                     return File(file.ToArray(), contentType);
                 }
                 else

@@ -871,6 +871,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
         #region Export
 
+        [CustomAuthorizeUser(Roles = "core_users_index")]
         public FileContentResult ExportToExcel()
         {
             var bss = new Users();
@@ -883,7 +884,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     MemoryStream ms = CreateExcelFromDs(ds);
                     string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     string fileName = textMessage + " " + Guid.NewGuid().ToString() + ".xlsx";
-                    Response.AppendHeader("Content-Disposition", "inline; filename=" + fileName);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
                     return File(ms.ToArray(), contentType);
                 }
                 else
