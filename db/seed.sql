@@ -52,7 +52,7 @@ INSERT INTO aspnetroles (Id, Name) VALUES
     ('44', 'core_users_deletepermision'),
     ('45', 'core_users_editaccount'),
     ('46', 'core_users_index'),
-    ('47', 'core_usertyp_edelete'),
+    ('47', 'core_usertype_delete'),
     ('48', 'core_usertype_changestatus'),
     ('49', 'core_usertype_create'),
     ('50', 'core_usertype_details'),

@@ -177,7 +177,9 @@ namespace Core.Tests
             var site = await Site.Administrator();
             string name = Site.Unique("Entidad Prueba");
             string id = await CreateEntity(site, name);
-            string json = await site.Get("/Core/Entity/DeleteAjax?Id=" + id);
+            await site.GetResponse("/Core/Entity/DeleteAjax?Id=" + id);
+            Assert.Contains(name, await site.Get("/Core/Entity/Index"));
+            string json = await site.PostAjax("/Core/Entity/Index", "/Core/Entity/DeleteAjax?Id=" + id);
             Assert.Contains("\"HasError\":false", json);
             Assert.DoesNotContain(name, await site.Get("/Core/Entity/Index"));
         }

@@ -31,7 +31,7 @@ namespace Core.Tests
 
         private static async Task Delete(Site site, string controller, string id)
         {
-            string json = await site.Get($"/Core/{controller}/DeleteAjax?Id={id}");
+            string json = await site.PostAjax($"/Core/{controller}/Index", $"/Core/{controller}/DeleteAjax?Id={id}");
             Assert.Contains("\"HasError\":false", json);
             Assert.Contains("Registro eliminado con éxito", json);
         }
@@ -46,6 +46,12 @@ namespace Core.Tests
             var site = await Site.Administrator();
             Assert.Contains($"href=\"/Core/{controller}/Create\"", await site.Get($"/Core/{controller}/Index"));
             string name = Site.Unique("Lugar Prueba");
+            // A post without the form's anti-forgery token adds nothing.
+            var fields = Fields(parents);
+            fields["Code"] = "T1";
+            fields["Description"] = name;
+            await site.Post($"/Core/{controller}/Create", new System.Net.Http.FormUrlEncodedContent(fields));
+            Assert.DoesNotContain(name, await site.Get($"/Core/{controller}/Index"));
             string id = await Create(site, controller, name, parents);
 
             string html = await site.Get($"/Core/{controller}/Details?Id={id}");
@@ -91,7 +97,10 @@ namespace Core.Tests
             var site = await Site.Administrator();
             string name = Site.Unique("Lugar Prueba");
             string id = await Create(site, controller, name, parents);
-            Assert.Contains($"coreAction('/Core/{controller}/DeleteAjax?Id={id}'", await site.Get($"/Core/{controller}/Index"));
+            Assert.Contains($"coreAction('/Core/{controller}/DeleteAjax?Id={id}', '¿Eliminar el registro?', true)", await site.Get($"/Core/{controller}/Index"));
+            // Following the link itself (a GET) deletes nothing: the delete is a POST with the page's token.
+            await site.GetResponse($"/Core/{controller}/DeleteAjax?Id={id}");
+            Assert.Contains(name, await site.Get($"/Core/{controller}/Index"));
             await Delete(site, controller, id);
             Assert.DoesNotContain(name, await site.Get($"/Core/{controller}/Index"));
         }
@@ -103,13 +112,15 @@ namespace Core.Tests
             string name = Site.Unique("Pais Prueba");
             string id = await Create(site, "Country", name, "IsEnabled=true");
 
-            string json = await site.Get($"/Core/Country/ChangeStatus?Id={id}&valor=false");
+            await site.GetResponse($"/Core/Country/ChangeStatus?Id={id}&valor=false");
+            Assert.Contains(name, await site.Get("/Core/Region/Create"));
+            string json = await site.PostAjax("/Core/Country/Index", $"/Core/Country/ChangeStatus?Id={id}&valor=false");
             Assert.Contains("\"HasError\":false", json);
             Assert.Contains("Registro actualizado con éxito", json);
             Assert.Contains($"ChangeStatus?Id={id}&valor=true", await site.Get("/Core/Country/Index"));
             Assert.DoesNotContain(name, await site.Get("/Core/Region/Create"));
 
-            await site.Get($"/Core/Country/ChangeStatus?Id={id}&valor=true");
+            await site.PostAjax("/Core/Country/Index", $"/Core/Country/ChangeStatus?Id={id}&valor=true");
             Assert.Contains($"ChangeStatus?Id={id}&valor=false", await site.Get("/Core/Country/Index"));
             Assert.Contains(name, await site.Get("/Core/Region/Create"));
             await Delete(site, "Country", id);
@@ -122,7 +133,7 @@ namespace Core.Tests
             string country = await Create(site, "Country", Site.Unique("Pais Prueba"), "IsEnabled=true");
             string region = await Create(site, "Region", Site.Unique("Region Prueba"), "IdCountry=" + country);
 
-            string json = await site.Get($"/Core/Country/DeleteAjax?Id={country}");
+            string json = await site.PostAjax("/Core/Country/Index", $"/Core/Country/DeleteAjax?Id={country}");
             Assert.Contains("\"HasError\":true", json);
             Assert.Contains("coreregion", json);
 

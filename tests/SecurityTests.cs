@@ -26,15 +26,15 @@ namespace Core.Tests
         {
             var site = await Site.Administrator();
             string name = Site.Unique("zz_permiso");
-            string json = await site.Get("/Core/Permission/InsertAjax?Permission=" + Uri.EscapeDataString(name));
+            string json = await site.PostAjax("/Core/Permission/Index", "/Core/Permission/InsertAjax?Permission=" + Uri.EscapeDataString(name));
             Assert.Contains("\"HasError\":false", json);
             string id = Site.IdAfter(await site.Get("/Core/Permission/Index"), "value=\"" + name + "\"", "PermissionId");
 
-            json = await site.Get($"/Core/Permission/UpdateAjax?PermissionId={id}&PermissionValue=" + Uri.EscapeDataString(name + " bis"));
+            json = await site.PostAjax("/Core/Permission/Index", $"/Core/Permission/UpdateAjax?PermissionId={id}&PermissionValue=" + Uri.EscapeDataString(name + " bis"));
             Assert.Contains("Registro guardado con éxito", json);
             Assert.Contains("value=\"" + name + " bis\"", await site.Get("/Core/Permission/Index"));
 
-            json = await site.Get("/Core/Permission/DeleteAjax?Permission=" + id);
+            json = await site.PostAjax("/Core/Permission/Index", "/Core/Permission/DeleteAjax?Permission=" + id);
             Assert.Contains("Registro eliminado con éxito", json);
             Assert.DoesNotContain(name, await site.Get("/Core/Permission/Index"));
         }
@@ -60,7 +60,7 @@ namespace Core.Tests
             Assert.Contains("El Registro fue actualizado con éxito", html);
             Assert.Contains("<td>core_group_deleteajax</td>", Row(html, name + " bis"));
 
-            Assert.Contains("Registro eliminado con éxito", await site.Get("/Core/Group/DeleteAjax?Id=" + id));
+            Assert.Contains("Registro eliminado con éxito", await site.PostAjax("/Core/Group/Index", "/Core/Group/DeleteAjax?Id=" + id));
             Assert.DoesNotContain(name, await site.Get("/Core/Group/Index"));
         }
 
@@ -89,10 +89,15 @@ namespace Core.Tests
                 new[] { F("IdUserType", id), F("Name", name + " bis"), F("IsEnabled", "true"), F("IsEnabled", "false") });
             Assert.Contains($"ChangeStatus?Id={id}&valor=false", Row(html, name + " bis"));
 
-            await site.Get($"/Core/UserType/ChangeStatus?Id={id}&valor=false");
+            // A GET of the links changes nothing: they post with the page's token.
+            await site.GetResponse($"/Core/UserType/ChangeStatus?Id={id}&valor=false");
+            await site.GetResponse("/Core/UserType/DeleteAjax?Id=" + id);
+            Assert.Contains("Habilitado</th><td>Sí", await site.Get("/Core/UserType/Details?Id=" + id));
+
+            await site.PostAjax("/Core/UserType/Index", $"/Core/UserType/ChangeStatus?Id={id}&valor=false");
             Assert.Contains("Habilitado</th><td>No", await site.Get("/Core/UserType/Details?Id=" + id));
 
-            await site.Get("/Core/UserType/DeleteAjax?Id=" + id);
+            await site.PostAjax("/Core/UserType/Index", "/Core/UserType/DeleteAjax?Id=" + id);
             Assert.DoesNotContain(name + " bis", await site.Get("/Core/UserType/Index"));
         }
 
@@ -132,12 +137,14 @@ namespace Core.Tests
             html = await site.PostFormText("/Core/SiteMap/Edit?ChildNodeId=" + childKey, "/Core/SiteMap/Edit", node);
             Assert.Contains("<td>core_sitemap_edit</td>", Row(html, parent + " editado"));
 
-            string json = await site.Get("/Core/SiteMap/Delete_SiteMap_Node?ChildNodeId=" + parentKey);
+            string json = await site.PostAjax("/Core/SiteMap/Index", "/Core/SiteMap/Delete_SiteMap_Node?ChildNodeId=" + parentKey);
             Assert.Contains("\"HasError\":true,\"Message\":\"El nodo seleccionado tiene asociado 1 registros\"", json);
             Assert.Contains(parent + "</td>", await site.Get("/Core/SiteMap/Index"));
 
-            Assert.Contains("Registro eliminado con éxito", await site.Get("/Core/SiteMap/Delete_SiteMap_Node?ChildNodeId=" + childKey));
-            Assert.Contains("Registro eliminado con éxito", await site.Get("/Core/SiteMap/Delete_SiteMap_Node?ChildNodeId=" + parentKey));
+            await site.GetResponse("/Core/SiteMap/Delete_SiteMap_Node?ChildNodeId=" + childKey);
+            Assert.Contains(parent + " editado</td>", await site.Get("/Core/SiteMap/Index"));
+            Assert.Contains("Registro eliminado con éxito", await site.PostAjax("/Core/SiteMap/Index", "/Core/SiteMap/Delete_SiteMap_Node?ChildNodeId=" + childKey));
+            Assert.Contains("Registro eliminado con éxito", await site.PostAjax("/Core/SiteMap/Index", "/Core/SiteMap/Delete_SiteMap_Node?ChildNodeId=" + parentKey));
             Assert.DoesNotContain(parent, await site.Get("/Core/SiteMap/Index"));
         }
 

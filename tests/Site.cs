@@ -80,6 +80,14 @@ namespace Core.Tests
         }
 
         /// <summary>
+        /// Calls an action that changes data as core.js does: a POST with the token of page, the values in url.
+        /// </summary>
+        public Task<string> PostAjax(string page, string url)
+        {
+            return PostFormText(page, url, new Dictionary<string, string>());
+        }
+
+        /// <summary>
         /// The answer's text with its HTML entities decoded (Razor encodes "ñ" as "&#241;").
         /// </summary>
         public static async Task<string> Text(HttpResponseMessage response)

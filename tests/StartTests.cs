@@ -19,7 +19,7 @@ namespace Core.Tests
         public async Task SignedInWithCompanyReachesRoleProtectedAction()
         {
             var site = await Site.Administrator();
-            string json = await site.Get("/Core/Country/ChangeStatus?Id=1&valor=true");
+            string json = await site.PostAjax("/Core/Country/Index", "/Core/Country/ChangeStatus?Id=1&valor=true");
             Assert.Contains("\"HasError\":false", json);
             Assert.Contains("Registro actualizado con éxito", json);
             string log = await site.Get("/Core/Users/GetUserLogAjax?Id=1");
@@ -31,7 +31,7 @@ namespace Core.Tests
         {
             var site = new Site();
             await site.SignIn(Site.AdminUser, Site.AdminPassword);
-            string html = await site.Get("/Core/Country/ChangeStatus?Id=1&valor=true");
+            string html = await site.Get("/Core/Country/Index");
             Assert.Contains("Usuario no tiene empresa seleccionada", html);
             Assert.Contains("action=\"/Account/Login\"", html);
         }

@@ -121,11 +121,11 @@ namespace Core.Tests
             string mail = Mail();
             string id = await Create(site, mail, "Clave.123");
 
-            string json = await site.Get($"/Core/Users/ChangeStatusAjax?Id={id}&valor=false");
+            string json = await site.PostAjax("/Core/Users/Index", $"/Core/Users/ChangeStatusAjax?Id={id}&valor=false");
             Assert.Contains("\"HasError\":false", json);
             Assert.Contains($"ChangeStatusAjax?Id={id}&valor=true", Row(await site.Get("/Core/Users/Index"), mail));
 
-            await site.Get($"/Core/Users/ChangeStatusAjax?Id={id}&valor=true");
+            await site.PostAjax("/Core/Users/Index", $"/Core/Users/ChangeStatusAjax?Id={id}&valor=true");
             Assert.Contains($"ChangeStatusAjax?Id={id}&valor=false", Row(await site.Get("/Core/Users/Index"), mail));
         }
 
@@ -154,7 +154,7 @@ namespace Core.Tests
             Assert.Contains("<td>core_users_index</td>", html);
 
             string delete = Regex.Match(html, "/Core/Users/DeletePermisionByUserAjax\\?Id=[^']+Tipo=Rol[^']+").Value;
-            Assert.Contains("\"HasError\":false", await site.Get(delete));
+            Assert.Contains("\"HasError\":false", await site.PostAjax("/Core/Users/Permission?Id=" + id, delete));
             html = await site.Get("/Core/Users/Permission?Id=" + id);
             Assert.DoesNotContain("<td>core_users_index</td>", html);
             Assert.Contains("<td>" + group + "</td>", html);

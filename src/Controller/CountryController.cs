@@ -67,6 +67,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
         [CustomAuthorizeUser(Roles = "core_country_create")]
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Create(CountryModel model)
         {
             try
@@ -123,6 +124,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [CustomAuthorizeUser(Roles = "core_country_delete")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public string DeleteAjax(string Id)
         {
             bssCountry.Delete(Id);
@@ -200,6 +203,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [CustomAuthorizeUser(Roles = "core_country_changestatus")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public string ChangeStatus(string Id, bool valor)
         {
             valor = Convert.ToBoolean(valor.ToString());

@@ -66,6 +66,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_district_create")]
         public ActionResult Create(DistrictModel model)
         {
@@ -167,6 +168,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return PartialView();
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_district_delete")]
         public string DeleteAjax(string Id)
         {

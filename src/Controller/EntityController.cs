@@ -78,6 +78,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return View();
         }
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Create(MIROLIX.Core.Web.WebSite.Areas.Core.Models.EntityModel model)
         {
             try
@@ -338,6 +339,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Edit(MIROLIX.Core.Web.WebSite.Areas.Core.Models.EntityModel model)
         {
             try
@@ -468,6 +470,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return View(model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public string DeleteAjax(string Id)
         {
             Entity business = new Entity();

@@ -50,6 +50,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return View();
         }
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_group_create")]
         public ActionResult Create(string titleGroup, string[] rolesGroup)
         {
@@ -112,6 +113,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_group_edit")]
         public ActionResult Edit(string Id, string titleGroup, string[] rolesGroup)
         {
@@ -141,6 +143,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return RedirectToRoute(new { action = "Index", controller = "Group", area = "Core" });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_group_deleteajax")]
         public string DeleteAjax(string Id)
         {

@@ -25,6 +25,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return View();
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_permission_insertajax")]
         public string InsertAjax(string Permission)
         {
@@ -37,6 +39,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 return SerialiceResult(myClass.Result.Exception, "", "");
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_permission_updateajax")]
         public string UpdateAjax(string PermissionId, string PermissionValue)
         {
@@ -49,6 +53,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 return SerialiceResult(myClass.Result.Exception, "", "");
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_permission_deleteajax")]
         public string DeleteAjax(string Permission)
         {

@@ -56,6 +56,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return View();
         }
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_province_create")]
         public ActionResult Create(ProvinceModel model)
         {
@@ -132,6 +133,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             }
             return PartialView();
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_province_delete")]
         public string DeleteAjax(string Id)
         {

@@ -68,6 +68,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         /// <param name="model">RegionModel</param>
         /// <returns></returns>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_region_create")]
         public ActionResult Create(RegionModel model)
         {
@@ -134,6 +135,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         /// </summary>
         /// <param name="id">Region Id</param>
         /// <returns>string result</returns>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_region_delete")]
         public string DeleteAjax(string Id)
         {

@@ -53,6 +53,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_sitemap_create")]
         public ActionResult Create( SiteMapModel model)
         {
@@ -148,6 +149,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_sitemap_editsitemapnode")]
         public ActionResult Edit(SiteMapModel model)
         {
@@ -211,6 +213,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return View(model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_sitemap_deletesitemapnode")]
         public string Delete_SiteMap_Node(string ChildNodeId)
         {

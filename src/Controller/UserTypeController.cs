@@ -131,7 +131,9 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return PartialView();
         }
 
-        [Authorize(Roles = "core_usertyp_edelete")]
+        [Authorize(Roles = "core_usertype_delete")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public string DeleteAjax(string Id)
         {
             bssUserType.Delete(Id);
@@ -200,6 +202,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [Authorize(Roles = "core_usertype_changestatus")]
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public string ChangeStatus(string Id, bool valor)
         {
             valor = Convert.ToBoolean(valor.ToString());

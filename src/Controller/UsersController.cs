@@ -89,6 +89,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_users_createaccount")]
         public ActionResult CreateAccount(UsersDataModel model)
         {
@@ -290,6 +291,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_users_editaccount")]
         public ActionResult EditAccount(UsersDataModel model)
         {
@@ -434,6 +436,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         #endregion EditAccount
         #region ChangeStatusAjax
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_users_changestatus")]
         public string ChangeStatusAjax(string Id, bool valor)
         {
@@ -514,6 +518,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_users_addpermision")]
         public ActionResult AddPermission()
         {
@@ -564,6 +569,8 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
         #region DeletePermisionByUserAjax
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [CustomAuthorizeUser(Roles = "core_users_deletepermision")]
         public string DeletePermisionByUserAjax(string Id, string Tipo, string UserId, string IdCompany)
         {
