@@ -190,10 +190,7 @@ namespace Core.Tests
             var site = await Site.Administrator();
             string name = Site.Unique("Entidad Prueba");
             await CreateEntity(site, name);
-            byte[] bytes = await (await site.GetResponse("/Core/Entity/ExportToExcel")).Content.ReadAsByteArrayAsync();
-            using var zip = new System.IO.Compression.ZipArchive(new System.IO.MemoryStream(bytes));
-            using var reader = new System.IO.StreamReader(zip.GetEntry("xl/sharedStrings.xml").Open());
-            string cells = reader.ReadToEnd();
+            string cells = await site.ExcelStrings("/Core/Entity/ExportToExcel");
             Assert.Contains(name, cells);
             Assert.DoesNotContain("Mirolix SpA", cells);
         }

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -18,13 +16,19 @@ namespace Core.Tests
             return query.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => p[1]);
         }
 
-        // Creates a row through the controller's Create form and answers the id that the list links for it.
-        private static async Task<string> Create(Site site, string controller, string name, string parents)
+        // The fields of a Create form: the parents, code T1 and the name.
+        private static Dictionary<string, string> PlaceFields(string name, string parents)
         {
             var fields = Fields(parents);
             fields["Code"] = "T1";
             fields["Description"] = name;
-            string list = await site.PostFormText($"/Core/{controller}/Create", $"/Core/{controller}/Create", fields);
+            return fields;
+        }
+
+        // Creates a row through the controller's Create form and answers the id that the list links for it.
+        private static async Task<string> Create(Site site, string controller, string name, string parents)
+        {
+            string list = await site.PostFormText($"/Core/{controller}/Create", $"/Core/{controller}/Create", PlaceFields(name, parents));
             Assert.Contains(name + " se agregó con éxito", list);
             return Site.IdAfter(list, $"<td>{name}</td>");
         }
@@ -47,10 +51,7 @@ namespace Core.Tests
             Assert.Contains($"href=\"/Core/{controller}/Create\"", await site.Get($"/Core/{controller}/Index"));
             string name = Site.Unique("Lugar Prueba");
             // A post without the form's anti-forgery token adds nothing.
-            var fields = Fields(parents);
-            fields["Code"] = "T1";
-            fields["Description"] = name;
-            await site.Post($"/Core/{controller}/Create", new System.Net.Http.FormUrlEncodedContent(fields));
+            await site.Post($"/Core/{controller}/Create", new System.Net.Http.FormUrlEncodedContent(PlaceFields(name, parents)));
             Assert.DoesNotContain(name, await site.Get($"/Core/{controller}/Index"));
             string id = await Create(site, controller, name, parents);
 
@@ -176,12 +177,7 @@ namespace Core.Tests
         {
             var site = await Site.Administrator();
             Assert.Contains($"href=\"/Core/{controller}/ExportToExcel\"", await site.Get($"/Core/{controller}/Index"));
-            var response = await site.GetResponse($"/Core/{controller}/ExportToExcel");
-            byte[] bytes = await response.Content.ReadAsByteArrayAsync();
-            Assert.Equal("PK", System.Text.Encoding.ASCII.GetString(bytes, 0, 2));
-            using var zip = new ZipArchive(new MemoryStream(bytes));
-            using var reader = new StreamReader(zip.GetEntry("xl/sharedStrings.xml").Open());
-            Assert.Contains(row, reader.ReadToEnd());
+            Assert.Contains(row, await site.ExcelStrings($"/Core/{controller}/ExportToExcel"));
         }
 
         [Theory]

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -85,6 +87,18 @@ namespace Core.Tests
         public Task<string> PostAjax(string page, string url)
         {
             return PostFormText(page, url, new Dictionary<string, string>());
+        }
+
+        /// <summary>
+        /// The texts of the cells of the .xlsx that url answers (its shared strings).
+        /// </summary>
+        public async Task<string> ExcelStrings(string url)
+        {
+            byte[] bytes = await (await client.GetAsync(url)).Content.ReadAsByteArrayAsync();
+            Assert.Equal("PK", System.Text.Encoding.ASCII.GetString(bytes, 0, 2));
+            using var zip = new ZipArchive(new MemoryStream(bytes));
+            using var reader = new StreamReader(zip.GetEntry("xl/sharedStrings.xml").Open());
+            return reader.ReadToEnd();
         }
 
         /// <summary>
