@@ -26,11 +26,10 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Authorize
             List<RolesPT> userPermissions = new List<RolesPT>();
             if (httpContext.User != null && httpContext.User.Identity != null && httpContext.User.Identity.IsAuthenticated)
             {
-                if (httpContext.User.Identity.Name.ToString() != String.Empty)
+                if (httpContext.User.Identity.Name != String.Empty)
                 {
                     bssUsers = new Users();
-                    DataTable dataTable = new DataTable();
-                    dataTable = bssUsers.SelectUserPermissionByUserName(httpContext.User.Identity.Name.ToString());
+                    DataTable dataTable = bssUsers.SelectUserPermissionByUserName(httpContext.User.Identity.Name);
 
                     if (dataTable != null && dataTable.Rows.Count > 0)
                     {

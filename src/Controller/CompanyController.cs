@@ -392,7 +392,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     bssCompany.UpdateAssociation(model.IdCompany, lstIds.ToArray());
                     if (!bssCompany.Result.HasError)
                     {
-                        this.SetResultSuccessMessage(String.Format("La asociación de permiso se realizó con éxito"));
+                        this.SetResultSuccessMessage("La asociación de permiso se realizó con éxito");
                         return RedirectToAction("Index", "Company");
                     }
                     else
@@ -418,7 +418,6 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
         public CoreCountry[] LoadCountry()
         {
-            CoreCountry[] lstCore = null;
             MIROLIX.Core.Business.Country countryBss = new MIROLIX.Core.Business.Country();
 
             DataTable lstCon = countryBss.SelectAll();
@@ -445,14 +444,11 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     });
                 }
             }
-            lstCore = lst.ToArray();
-
-            return lstCore;
+            return lst.ToArray();
         }
 
         public CoreRegion[] LoadRegion(String country)
         {
-            CoreRegion[] lstCore = null;
             MIROLIX.Core.Business.Region regionBss = new MIROLIX.Core.Business.Region();
 
             DataTable lstCon = regionBss.SelectByCountry(country);
@@ -477,14 +473,11 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     });
                 }
             }
-            lstCore = lst.ToArray();
-
-            return lstCore;
+            return lst.ToArray();
         }
 
         public CoreProvince[] LoadProvince(String idRegion)
         {
-            CoreProvince[] lstCore = null;
             MIROLIX.Core.Business.Province provinceBss = new MIROLIX.Core.Business.Province();
 
             DataTable lstCon = provinceBss.SelectByRegion(idRegion);
@@ -508,14 +501,11 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     });
                 }
             }
-            lstCore = lst.ToArray();
-
-            return lstCore;
+            return lst.ToArray();
         }
 
         public CoreDistrict[] LoadDistrict(String idProvince)
         {
-            CoreDistrict[] lstCore = null;
             MIROLIX.Core.Business.District districtBss = new MIROLIX.Core.Business.District();
 
             DataTable lstCon = districtBss.SelectByProvincia(idProvince);
@@ -539,9 +529,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     });
                 }
             }
-            lstCore = lst.ToArray();
-
-            return lstCore;
+            return lst.ToArray();
         }
 
         /// <summary>

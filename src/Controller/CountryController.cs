@@ -207,7 +207,6 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         [ValidateAntiForgeryToken]
         public string ChangeStatus(string Id, bool valor)
         {
-            valor = Convert.ToBoolean(valor.ToString());
             bssCountry.Update(Id, valor);
 
             if (!bssCountry.Result.HasError)

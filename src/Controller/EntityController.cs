@@ -111,9 +111,9 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     entity.BranchOfficeName = model.BranchOfficeName;
                     if (model.RutBranchOffice == null)
                     {
-                        if (Request.Params["rutPopUp"] != null && Request.Params["rutPopUp"].ToString() != String.Empty)
+                        if (Request.Params["rutPopUp"] != null && Request.Params["rutPopUp"] != String.Empty)
                         {
-                            entity.RutBranchOffice = Request.Params["rutPopUp"].ToString();
+                            entity.RutBranchOffice = Request.Params["rutPopUp"];
                         }
 
                     }
@@ -238,8 +238,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 try
                 {
                     Entity business = new Entity();
-                    MIROLIX.Core.Entities.CoreEntity objeto = new MIROLIX.Core.Entities.CoreEntity();
-                    objeto = business.SelectOne(IdEntity);
+                    MIROLIX.Core.Entities.CoreEntity objeto = business.SelectOne(IdEntity);
 
                     if (business.Result.HasError)
                     {
@@ -424,7 +423,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     entity.IdUserEditor = User.Identity.GetUserId();
 
                     Entity business = new Entity();
-                    bool id = business.Update(entity);
+                    business.Update(entity);
 
                     if (business.Result.HasError)
                     {

@@ -61,7 +61,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             }
             var business = new Group();
 
-            var result = business.InsertOne(titleGroup, rolesGroup);
+            business.InsertOne(titleGroup, rolesGroup);
 
             Result = business.Result;
 

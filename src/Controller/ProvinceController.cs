@@ -27,7 +27,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             ViewBag.titleMinuscula = "provincia";
         }
         [CustomAuthorizeUser(Roles = "core_province_index")]
-        public new ActionResult Index()
+        public ActionResult Index()
         {
             DataTable dtProvinces = bssProvince.SelectAll();
             if (bssProvince.Result.HasError)
@@ -39,7 +39,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             return View();
         }
         [CustomAuthorizeUser(Roles = "core_province_create")]
-        public new ActionResult Create()
+        public ActionResult Create()
         {
             ViewBag.CountryList = from d in LoadCountry()
                                   select new SelectListItem()
@@ -338,11 +338,11 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 dsDatos.Tables.Add(bssProvince.SelectAllFormatExcel());
                 if (dsDatos != null && dsDatos.Tables.Count > 0)
                 {
-                    MemoryStream mStream = base.CreateExcelFromDs(dsDatos);
+                    MemoryStream mStream = CreateExcelFromDs(dsDatos);
                     string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     string fileName = textMessage + " " + Guid.NewGuid().ToString() + ".xlsx";
-                    base.Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
-                    return base.File(mStream.ToArray(), contentType);
+                    Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
+                    return File(mStream.ToArray(), contentType);
                 }
                 else if (bssProvince.Result.HasError)
                 {

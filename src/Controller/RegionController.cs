@@ -309,7 +309,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 {
                     MemoryStream ms = CreateExcelFromDs(ds);
                     string fileType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                    string fileName = "" + textMessage + " " + Guid.NewGuid().ToString() + ".xlsx";
+                    string fileName = textMessage + " " + Guid.NewGuid().ToString() + ".xlsx";
                     Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileName + "\"");
                     return File(ms.ToArray(), fileType);
                 }

@@ -63,7 +63,6 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             {
                 if (ModelState.IsValid)
                 {                  
-                    string actionHTML = Server.HtmlDecode(model.action);
                     CoreSiteMapNode oclsSiteMapNode = new CoreSiteMapNode();
                     oclsSiteMapNode.title = model.title;
                     oclsSiteMapNode.description = model.description;
@@ -80,7 +79,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     string keyParent = model.keyparent;
                     // The parent key is passed separately from the node, so the business layer
                     // places the new node under it. The returned id is not used here.
-                    String NewId = oclsSiteMap.InsertOne(oclsSiteMapNode, keyParent);
+                    oclsSiteMap.InsertOne(oclsSiteMapNode, keyParent);
 
                     if (oclsSiteMap.Result.HasError)
                     {
@@ -182,7 +181,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     // A separate SiteMap instance runs the update, so its Result reflects only
                     // UpdateOne and not the earlier SelectOneEntity call.
                     SiteMap oclsSiteMapInsert = new SiteMap();
-                    String NewId = oclsSiteMapInsert.UpdateOne(oclsSiteMapNode, keyParent);
+                    oclsSiteMapInsert.UpdateOne(oclsSiteMapNode, keyParent);
 
                     if (oclsSiteMapInsert.Result.HasError)
                     {
@@ -234,7 +233,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 }
             }
 
-            string resultDelete = oclsSiteMap.DeleteOne(ChildNodeId);
+            oclsSiteMap.DeleteOne(ChildNodeId);
 
             // On success the result still carries Result.Exception, which is expected to be empty.
             // On failure the message and id are blank, so the caller cannot tell which node

@@ -206,7 +206,6 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         [ValidateAntiForgeryToken]
         public string ChangeStatus(string Id, bool valor)
         {
-            valor = Convert.ToBoolean(valor.ToString());
             bssUserType = new UserType();
             bssUserType.Update(Id, valor);
             return bssUserType.Result.ToString();

@@ -239,7 +239,6 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 ViewBag.ImageUrl = "/assets/img/avatars/usuario-vacio.png";
             }
 
-            entity = new CoreUsersData();
             UsersDataModel model = new UsersDataModel();
             entity = bssUsers.SelectOne(Id);
             model.IdUser = Id;
@@ -361,7 +360,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     entity.IdProvince = model.IdProvince;
 
 
-                    var updat = bssUsers.UpdateOne(entity);
+                    bssUsers.UpdateOne(entity);
                     if (!bssUsers.Result.HasError)
                     {
                         //IDENTITY
@@ -441,7 +440,6 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         [CustomAuthorizeUser(Roles = "core_users_changestatus")]
         public string ChangeStatusAjax(string Id, bool valor)
         {
-            valor = Convert.ToBoolean(valor.ToString());
             Users bss = new Users();
             bss.ChangeStatus(Id, valor);
             if (!bss.Result.HasError)
@@ -555,7 +553,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     }));
                 }
             }
-            var del = bss.Insert_Group_Permission(userId, idGroup, RolesGroup, IdCompany);
+            bss.Insert_Group_Permission(userId, idGroup, RolesGroup, IdCompany);
             Result = bss.Result;
             if (!bss.Result.HasError)
             {
