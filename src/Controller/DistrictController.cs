@@ -404,11 +404,11 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
         public string LoadDistrict(string id)
         {
-            string userData = string.Empty;
+            string html = string.Empty;
 
             try
             {
-                userData = "<select class=\"form-control\" id=\"IdDistrict\" name=\"IdDistrict\" data-bv-field=\"IdProvince\"><option value=\"\">- Seleccione -</option>";
+                html = "<select class=\"form-control\" id=\"IdDistrict\" name=\"IdDistrict\" data-bv-field=\"IdProvince\"><option value=\"\">- Seleccione -</option>";
                 if (id != null && id != string.Empty)
                 {
                     DataTable data = bssDistrict.SelectByProvincia(id);
@@ -416,7 +416,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     {
                         foreach (DataRow row in data.Rows)
                         {
-                            userData += string.Format("<option value=\"{0}\">{1}</option>", System.Web.HttpUtility.HtmlEncode(row["IdDistrict"].ToString()), System.Web.HttpUtility.HtmlEncode(row["Description"].ToString()));
+                            html += string.Format("<option value=\"{0}\">{1}</option>", System.Web.HttpUtility.HtmlEncode(row["IdDistrict"].ToString()), System.Web.HttpUtility.HtmlEncode(row["Description"].ToString()));
                         }
                     }
                 }
@@ -427,9 +427,9 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 TempData["ResultErrorMessage"] = string.Format("Un error se produjo en la carga de {0}", textMessage);
             }
 
-            userData += "</select>";
+            html += "</select>";
 
-            return userData;
+            return html;
         }
 
         [CustomAuthorizeUser(Roles = "core_district_index")]

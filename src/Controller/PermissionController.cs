@@ -18,9 +18,9 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         [CustomAuthorizeUser(Roles = "core_permission_index")]
         public ActionResult Index()
         {
-            AspNetRoles myClass = new AspNetRoles();
-            DataTable dtbClass = myClass.SelectAll();
-            ViewBag.Roles = dtbClass;
+            AspNetRoles bssRoles = new AspNetRoles();
+            DataTable dtbRoles = bssRoles.SelectAll();
+            ViewBag.Roles = dtbRoles;
 
             return View();
         }
@@ -30,13 +30,13 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         [CustomAuthorizeUser(Roles = "core_permission_insertajax")]
         public string InsertAjax(string Permission)
         {
-            AspNetRoles myClass = new AspNetRoles();
-            string Id = myClass.InsertOne(Permission);
+            AspNetRoles bssRoles = new AspNetRoles();
+            string Id = bssRoles.InsertOne(Permission);
 
-            if (!myClass.Result.HasError)
-                return SerialiceResult(myClass.Result.Exception, "Registro guardado con éxito", Id);
+            if (!bssRoles.Result.HasError)
+                return SerialiceResult(bssRoles.Result.Exception, "Registro guardado con éxito", Id);
             else
-                return SerialiceResult(myClass.Result.Exception, "", "");
+                return SerialiceResult(bssRoles.Result.Exception, "", "");
         }
 
         [HttpPost]
@@ -44,13 +44,13 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         [CustomAuthorizeUser(Roles = "core_permission_updateajax")]
         public string UpdateAjax(string PermissionId, string PermissionValue)
         {
-            AspNetRoles myClass = new AspNetRoles();
-            myClass.UpdateOne(PermissionId, PermissionValue);
+            AspNetRoles bssRoles = new AspNetRoles();
+            bssRoles.UpdateOne(PermissionId, PermissionValue);
 
-            if (!myClass.Result.HasError)
-                return SerialiceResult(myClass.Result.Exception, "Registro guardado con éxito", PermissionId);
+            if (!bssRoles.Result.HasError)
+                return SerialiceResult(bssRoles.Result.Exception, "Registro guardado con éxito", PermissionId);
             else
-                return SerialiceResult(myClass.Result.Exception, "", "");
+                return SerialiceResult(bssRoles.Result.Exception, "", "");
         }
 
         [HttpPost]
@@ -58,35 +58,35 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         [CustomAuthorizeUser(Roles = "core_permission_deleteajax")]
         public string DeleteAjax(string Permission)
         {
-            AspNetRoles myClass = new AspNetRoles();
-            myClass.DeleteOne(Permission);
+            AspNetRoles bssRoles = new AspNetRoles();
+            bssRoles.DeleteOne(Permission);
 
-            if (!myClass.Result.HasError)
-                return SerialiceResult(myClass.Result.Exception, "Registro eliminado con éxito", Permission);
+            if (!bssRoles.Result.HasError)
+                return SerialiceResult(bssRoles.Result.Exception, "Registro eliminado con éxito", Permission);
             else
-                return SerialiceResult(myClass.Result.Exception, "", "");
+                return SerialiceResult(bssRoles.Result.Exception, "", "");
         }
 
         [CustomAuthorizeUser(Roles = "core_permission_index")]
         public FileContentResult ExportToExcel()
         {
-            AspNetRoles myClass = new AspNetRoles();
-            DataSet dtsClass = new DataSet();
+            AspNetRoles bssRoles = new AspNetRoles();
+            DataSet dtsRoles = new DataSet();
             try
             {
-                dtsClass.Tables.Add(myClass.SelectAllFormatExcel());
-                if (dtsClass != null && dtsClass.Tables.Count > 0)
+                dtsRoles.Tables.Add(bssRoles.SelectAllFormatExcel());
+                if (dtsRoles != null && dtsRoles.Tables.Count > 0)
                 {
-                    MemoryStream stream = CreateExcelFromDs(dtsClass);
+                    MemoryStream stream = CreateExcelFromDs(dtsRoles);
                     string contentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     string fileNameOut = this.textMessage + " " + Guid.NewGuid() + ".xlsx";
 
                     Response.AppendHeader("Content-Disposition", "inline; filename=\"" + fileNameOut + "\"");
                     return File(stream.ToArray(), contentType);
                 }
-                if (myClass.Result.HasError)
+                if (bssRoles.Result.HasError)
                 {
-                    this.Log.WriteLog(EventType.Error, "Export Excel " + this.textMessage, myClass.Result.Exception);
+                    this.Log.WriteLog(EventType.Error, "Export Excel " + this.textMessage, bssRoles.Result.Exception);
                     ViewBag.ErrorMessage = "Un error se produjo en al rescatar los datos";
                 }
             }

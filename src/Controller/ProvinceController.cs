@@ -239,7 +239,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         public CoreCountry[] LoadCountry()
         {
             Business.Country bssCountry = new Business.Country();
-            DataTable dtExpCategories = bssCountry.SelectAllEnabled();
+            DataTable dtCountries = bssCountry.SelectAllEnabled();
             if (bssCountry.Result.HasError)
             {
                 Log.WriteLog(Flux.EventType.Error, "Region.LoadCountry()", bssCountry.Result.Exception);
@@ -251,9 +251,9 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 IdCountry = "",
                 Description = "- Seleccione -"
             });
-            if (dtExpCategories != null && dtExpCategories.Rows.Count > 0)
+            if (dtCountries != null && dtCountries.Rows.Count > 0)
             {
-                foreach (DataRow dataRow in dtExpCategories.Rows)
+                foreach (DataRow dataRow in dtCountries.Rows)
                 {
                     list.Add(new CoreCountry
                     {
@@ -267,7 +267,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         public CoreRegion[] LoadRegion()
         {
             Business.Region bssRegion = new Business.Region();
-            DataTable dtExpCategories = bssRegion.SelectAll();
+            DataTable dtRegions = bssRegion.SelectAll();
             if (bssRegion.Result.HasError)
             {
                 Log.WriteLog(Flux.EventType.Error, "Province.LoadRegion()", bssRegion.Result.Exception);
@@ -279,9 +279,9 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                 IdRegion = "",
                 Description = "- Seleccione -"
             });
-            if (dtExpCategories != null && dtExpCategories.Rows.Count > 0)
+            if (dtRegions != null && dtRegions.Rows.Count > 0)
             {
-                foreach (DataRow dataRow in dtExpCategories.Rows)
+                foreach (DataRow dataRow in dtRegions.Rows)
                 {
                     list.Add(new CoreRegion
                     {

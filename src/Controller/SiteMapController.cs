@@ -180,12 +180,12 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     string keyParent = model.keyparent;
                     // A separate SiteMap instance runs the update, so its Result reflects only
                     // UpdateOne and not the earlier SelectOneEntity call.
-                    SiteMap oclsSiteMapInsert = new SiteMap();
-                    oclsSiteMapInsert.UpdateOne(oclsSiteMapNode, keyParent);
+                    SiteMap oclsSiteMapUpdate = new SiteMap();
+                    oclsSiteMapUpdate.UpdateOne(oclsSiteMapNode, keyParent);
 
-                    if (oclsSiteMapInsert.Result.HasError)
+                    if (oclsSiteMapUpdate.Result.HasError)
                     {
-                        Log.WriteLog(EventType.Error, "SiteMap.Insert()", oclsSiteMapInsert.Result.Exception);
+                        Log.WriteLog(EventType.Error, "SiteMap.Insert()", oclsSiteMapUpdate.Result.Exception);
                         TempData["ResultErrorMessage"] = string.Format("Un error se produjo al guardar {0}", textMessage);
                     }
 
@@ -219,17 +219,17 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
         {
 
             SiteMap oclsSiteMap = new SiteMap();
-            System.Data.DataTable tblEvent = oclsSiteMap.Is_Node_Parent(ChildNodeId);
+            System.Data.DataTable tblNodeParent = oclsSiteMap.Is_Node_Parent(ChildNodeId);
 
             // Deletion is refused while the node still has children. A result with no rows counts
             // as no children and falls through to the delete.
-            if (tblEvent.Rows.Count > 0)
+            if (tblNodeParent.Rows.Count > 0)
             {
-                if (int.Parse(tblEvent.Rows[0]["ChildNumber"].ToString()) > 0)
+                if (int.Parse(tblNodeParent.Rows[0]["ChildNumber"].ToString()) > 0)
                 {
                     // Returns a serialized error naming the child count instead of throwing, and
                     // the caller receives the node id back with it.
-                    return SerialiceResult(new Exception("El nodo seleccionado tiene asociado " + tblEvent.Rows[0]["ChildNumber"].ToString() + " registros"), "Tiene Registros", ChildNodeId);
+                    return SerialiceResult(new Exception("El nodo seleccionado tiene asociado " + tblNodeParent.Rows[0]["ChildNumber"].ToString() + " registros"), "Tiene Registros", ChildNodeId);
                 }
             }
 
@@ -249,12 +249,12 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
         public CoreWebClass[] LoadWebClass()
         {
-            WebClass webClasss = new WebClass();
-            var tblWebClass = webClasss.SelectAll();
+            WebClass webClass = new WebClass();
+            var tblWebClass = webClass.SelectAll();
 
-            if (webClasss.Result.HasError)
+            if (webClass.Result.HasError)
             {
-                Log.WriteLog(EventType.Error, "SiteMap.WebClass()", webClasss.Result.Exception);
+                Log.WriteLog(EventType.Error, "SiteMap.WebClass()", webClass.Result.Exception);
                 TempData["ResultErrorMessage"] = string.Format("Un error se produjo al cargar {0}", " las clases");
             }
 
@@ -302,12 +302,12 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
 
         public MIROLIX.Core.Entities.AspNetRoles[] LoadPermission()
         {
-            MIROLIX.Core.Business.AspNetRoles aSsAspNetRoles = new MIROLIX.Core.Business.AspNetRoles();
-            var tblWebIcon = aSsAspNetRoles.SelectAll();
+            MIROLIX.Core.Business.AspNetRoles bssAspNetRoles = new MIROLIX.Core.Business.AspNetRoles();
+            var tblAspNetRoles = bssAspNetRoles.SelectAll();
 
-            if (aSsAspNetRoles.Result.HasError)
+            if (bssAspNetRoles.Result.HasError)
             {
-                Log.WriteLog(EventType.Error, "SiteMap.AspNetRoles()", aSsAspNetRoles.Result.Exception);
+                Log.WriteLog(EventType.Error, "SiteMap.AspNetRoles()", bssAspNetRoles.Result.Exception);
                 TempData["ResultErrorMessage"] = string.Format("Un error se produjo al cargar {0}", " los iconos");
             }
 
@@ -315,9 +315,9 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
             // The placeholder role has an empty Id, and Create and Edit use Name as the option
             // value, so choosing it posts "- Seleccione -" as the role text.
             lstAspNetRoles.Add(new MIROLIX.Core.Entities.AspNetRoles { Id = "", Name = "- Seleccione -" });
-            if (tblWebIcon != null && tblWebIcon.Rows.Count>0)
+            if (tblAspNetRoles != null && tblAspNetRoles.Rows.Count>0)
             {
-                foreach (System.Data.DataRow row in tblWebIcon.Rows)
+                foreach (System.Data.DataRow row in tblAspNetRoles.Rows)
                 {
                     lstAspNetRoles.Add(new MIROLIX.Core.Entities.AspNetRoles { Id = row["Id"].ToString(), Name = row["Name"].ToString() });
                 }
