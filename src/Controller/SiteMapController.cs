@@ -380,7 +380,7 @@ namespace MIROLIX.Core.Web.WebSite.Areas.Core.Controller
                     string resultFileName = textMessage + " " + Guid.NewGuid().ToString() + ".xlsx";
 
                     // An inline disposition lets the browser open the file directly rather than
-                    // forcing a save dialog. The file name is not quoted and contains a space.
+                    // forcing a save dialog. The file name contains a space, so it is quoted.
                     Response.AppendHeader("Content-Disposition", "inline; filename=\"" + resultFileName + "\"");
                     return File(resultMemory.ToArray(), resultContentType);
                 }
